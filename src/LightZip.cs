@@ -106,7 +106,7 @@ public static class Localizer {
  public static string Page { get { return "https://lightzip.example/" + (Lang=="zh"?"" : Lang+"/"); } }
 }
 public static class UpdateService {
- public static async Task<Version> Latest () { using(var client=new System.Net.Http.HttpClient()) { client.Timeout=TimeSpan.FromSeconds(10); string json=await client.GetStringAsync("https://lightzip.example/updates.json"); var value=new System.Web.Script.Serialization.JavaScriptSerializer().Deserialize<Dictionary<string,object>>(json);
+ public static async Task<Version> Latest () { using(var client=new System.Net.Http.HttpClient()) { client.Timeout=TimeSpan.FromSeconds(10); string json=await client.GetStringAsync(Environment.GetEnvironmentVariable("LIGHTZIP_UPDATE_URL")??"https://lightzip.example/updates.json"); var value=new System.Web.Script.Serialization.JavaScriptSerializer().Deserialize<Dictionary<string,object>>(json);
   Version version;
   if(!value.ContainsKey("version")||!Version.TryParse(Convert.ToString(value["version"]),out version))throw new InvalidDataException(Localizer.Translate("更新信息无效，请打开下载页。"));
   return version; } }
