@@ -35,7 +35,7 @@ public class ArchiveEngine {
   try { await Run("x",password,new[]{"-o"+temporary,"--",archive},token,progress); foreach(string tar in Directory.GetFiles(temporary)) await Run("x","",new[]{"-o"+destination,"--",tar},token,progress); }
   finally { if(Directory.Exists(temporary))Directory.Delete(temporary,true); }
  }
- public async Task Test (string archive, string password, CancellationToken token, Action<int> progress) { await Run("t",password,new[]{"--",archive},token,progress); }
+ public Task Test (string archive, string password, CancellationToken token, Action<int> progress) { return Run("t",password,new[]{"--",archive},token,progress); }
  /// <summary>
  /// The technical listing gives the archive's own properties first, then a line of dashes, then
  /// a block of "Name = value" lines for each item, starting with its Path.
