@@ -160,8 +160,8 @@ public class App {
             // The destination is rebuilt from the first item. Extracting gives a folder named
             // after the archive, for example "a.tar.gz" becomes "a"; compressing a single item
             // uses its name plus the format, e.g. "docs.zip", and several items use a fixed
-            // localized name.
-            if (files.Count > 0) { string first = files[0].FullPath, dir = Path.GetDirectoryName(first); C<TextBox>("Destination").Text = Unique(Path.Combine(dir, extracting ? ArchiveName(first) : (files.Count == 1 ? files[0].Name : Localizer.Translate("归档")) + "." + FormatName), extracting); }
+            // localized name. A drive root has no parent folder, so its destination goes inside it.
+            if (files.Count > 0) { string first = files[0].FullPath, dir = Path.GetDirectoryName(first) ?? first; C<TextBox>("Destination").Text = Unique(Path.Combine(dir, extracting ? ArchiveName(first) : (files.Count == 1 ? files[0].Name : Localizer.Translate("归档")) + "." + FormatName), extracting); }
             Refresh();
         } catch (Exception ex) { Error(ex); }
     }

@@ -20,8 +20,8 @@ public class ArchiveEngine {
  public static bool Supported (string path) { return new[]{".zip",".7z",".rar",".tar",".gz",".tgz"}.Contains(Path.GetExtension(path).ToLowerInvariant()); }
  public Task Compress (string[] inputs, string destination, string format, int level, string password, CancellationToken token, Action<int> progress) {
   // Rar.exe keeps a path as it is given, so it runs in the first input's folder and every input
-  // there is given by its own name.
-  if(format=="rar") { string cwd=Path.GetDirectoryName(inputs[0]); return RarEngine.Compress(RarEngine.Find(),inputs.Select(i=>Path.GetDirectoryName(i)==cwd?Path.GetFileName(i):i).ToArray(),destination,cwd,level,password,token,progress); }
+  // there is given by its own name; a drive root, having no parent folder, runs in itself.
+  if(format=="rar") { string cwd=Path.GetDirectoryName(inputs[0])??inputs[0]; return RarEngine.Compress(RarEngine.Find(),inputs.Select(i=>Path.GetDirectoryName(i)==cwd?Path.GetFileName(i):i).ToArray(),destination,cwd,level,password,token,progress); }
   // 7-Zip stores each input under its own name, a folder with its tree.
   return Run("a",password,new[]{"-t"+format,"-mx="+level,"--",destination}.Concat(inputs),token,progress);
  }
