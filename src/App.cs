@@ -104,9 +104,7 @@ public class App {
         var button = C<Button>("DownloadPage"); button.IsEnabled = false; button.Content = Localizer.Translate("正在检查更新…");
         try {
             var latest = await UpdateService.Latest();
-            // The running version is fixed as 1.2.0 in both the displayed text and the comparison,
-            // so both must be changed together.
-            string text = Localizer.Translate("当前版本：") + "1.2.0\n" + Localizer.Translate("最新版本：") + latest + "\n\n" + Localizer.Translate(latest > new Version("1.2.0") ? Localizer.Translate("有新版本可用。打开下载页更新？") : Localizer.Translate("已是最新版本。打开下载页？"));
+            string text = Localizer.Translate("当前版本：") + Localizer.Version + "\n" + Localizer.Translate("最新版本：") + latest + "\n\n" + (latest > new Version(Localizer.Version) ? Localizer.Translate("有新版本可用。打开下载页更新？") : Localizer.Translate("已是最新版本。打开下载页？"));
             if (MessageBox.Show(window, text, Localizer.Translate("下载与更新"), MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes) Process.Start(Localizer.Page);
         } catch {
             if (MessageBox.Show(window, Localizer.Translate("无法检查更新，请确认网络连接。打开下载页？"), Localizer.Translate("下载与更新"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes) Process.Start(Localizer.Page);
