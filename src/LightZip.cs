@@ -41,10 +41,10 @@ public static class RarEngine {
    p.Start(); p.StandardInput.Close();
    using(token.Register(delegate{try{if(!p.HasExited)p.Kill();}catch{}})) {
     // Stderr is drained in parallel so that neither pipe can fill up and stall the process.
-    var err=p.StandardError.ReadToEndAsync(); var buffer=new char[2048]; var errBuffer=new System.Text.StringBuilder(); int n;
+    var err=p.StandardError.ReadToEndAsync(); var buffer=new char[2048]; int n;
     // Every "NN%" in a chunk is reported, capped at 100. A percentage split across two chunks is
     // missed.
-    while((n=await p.StandardOutput.ReadAsync(buffer,0,buffer.Length))>0) { var chunk=new string(buffer,0,n); if(errBuffer.Length<100000)errBuffer.Append(chunk); foreach(System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(chunk,@"(\d{1,3})%")) if(progress!=null)progress(Math.Min(100,int.Parse(m.Groups[1].Value))); }
+    while((n=await p.StandardOutput.ReadAsync(buffer,0,buffer.Length))>0) { var chunk=new string(buffer,0,n); foreach(System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(chunk,@"(\d{1,3})%")) if(progress!=null)progress(Math.Min(100,int.Parse(m.Groups[1].Value))); }
     // A kill from cancellation still ends the output loop normally, so cancellation is checked
     // before the exit code.
     await Task.Run(delegate{p.WaitForExit();}); var error=await err; token.ThrowIfCancellationRequested();
