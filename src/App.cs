@@ -88,7 +88,7 @@ public class App {
         // here because busy is only true between Work's setup and its finally block.
         window.Closing += delegate(object s, System.ComponentModel.CancelEventArgs e) { if (busy) { e.Cancel = true; cancel.Cancel(); C<TextBlock>("Status").Text = Localizer.Translate("正在取消，请稍后关闭。"); } };
         window.PreviewKeyDown += delegate(object s, System.Windows.Input.KeyEventArgs e) { if (e.Key == System.Windows.Input.Key.Delete && !busy && C<ListBox>("Files").IsKeyboardFocusWithin) { var f = C<ListBox>("Files").SelectedItem as InputFile; if (f != null) { files.Remove(f); Refresh(); } } };
-        bool extract = args.Contains("--extract"); Mode(extract);
+        Mode(args.Contains("--extract"));
         if (args.Contains("--7z")) C<ComboBox>("Format").SelectedIndex = 1;
         if (args.Contains("--rar")) C<ComboBox>("Format").SelectedIndex = 2;
         Add(args.Where(p => !p.StartsWith("--") && (File.Exists(p) || Directory.Exists(p))).ToArray());
